@@ -7,7 +7,7 @@ namespace Tests
     /// Each test lays out a host folder and a plug-in folder and starts the example host under mono,
     /// since the plug-in's type initializer runs once per process.
     /// </summary>
-    public class PluginTests
+    public class PluginTests : IDisposable
     {
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
         private static readonly string StubTemplate = File.ReadAllText(Path.Combine(Root, "stubs/ProxyDllTemplate.tpl"));
@@ -22,6 +22,11 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(_folder, "plugin"));
             File.Copy(Path.Combine(Root, "host/bin/Debug/net48/Host.exe"), Path.Combine(_folder, "host/Host.exe"));
             File.Copy(Path.Combine(Root, "src/bin/Debug/net48/Noppenbord_Halle_V2021.dll"), Path.Combine(_folder, "plugin/Noppenbord_Halle_V2021.dll"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
         }
 
         private (int ExitCode, string Output) RunHost()
