@@ -39,12 +39,6 @@ namespace Subassembly
 					if (subassemblyTime < templateTime)
 						shouldCompile = true;
                 }
-                else
-                {
-                    // With the helper library present but no template, nothing is loaded, so every
-                    // forwarding method then invokes on a null MethodInfo.
-                    return;//quit
-                }
             }
 
 			if (shouldCompile)
@@ -73,7 +67,7 @@ namespace Subassembly
         }
 		
 		/// <summary>
-		/// Any load or reflection failure is swallowed, leaving the proxy and method fields null.
+		/// Any load or reflection failure is thrown with its cause, so the type initializer fails.
 		/// </summary>
 		private static void InitializeMethods(string dllFile)
 		{
@@ -88,7 +82,7 @@ namespace Subassembly
                 _GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(proxyType);
             }
-            catch (Exception) { }
+            catch (Exception ex) { throw new ApplicationException("Failed to load the proxy library!", ex); }
 		}
 		
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
@@ -102,7 +96,10 @@ namespace Subassembly
                 if (cr.Errors.HasErrors)
                 {
                     // Compile errors are reported by throwing, so the type initializer fails.
-                    throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                    string errors = "";
+                    foreach (System.CodeDom.Compiler.CompilerError error in cr.Errors)
+                        errors += Environment.NewLine + error.ToString();
+                    throw new ApplicationException("Failed to compile assembly from source!" + errors);
                 }
             }
         }

@@ -77,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ALibraryWithoutTemplateLoadsNothingAndTheFirstCallFails()
+        public void ALibraryWithoutTemplateIsLoadedAsItIs()
         {
             File.WriteAllText(Template, StubTemplate);
             RunHost();
@@ -85,8 +85,8 @@ namespace Tests
 
             var (exitCode, output) = RunHost();
 
-            Assert.NotEqual(0, exitCode);
-            Assert.Contains("NullReferenceException", output);
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Draw Noppenbord_Halle_V2021 1f7f2b3e211c44c8a7180310e56d188b 13.0.1361.0", output);
         }
 
         [Fact]
