@@ -50,11 +50,7 @@ namespace Subassembly
                 sourceCode = sourceCode.Replace("%XamlFileName_Proxy%", "1f7f2b3e211c44c8a7180310e56d188b");
                 sourceCode = sourceCode.Replace("%Version_Proxy%", "13.0.1361.0");
                 
-                string referencedForms = "System.Windows.Forms.dll"; 
-                string referencedCSharp = "Microsoft.CSharp.dll"; 
-                string referencedSystem = "System.dll";
-                
-                string[] references = { referencedForms, referencedCSharp, referencedSystem };
+                string[] references = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 				// The old library is deleted before compiling, so a failed compile leaves no
 				// library and the next load tries to compile again.
 				if (System.IO.File.Exists(dllFile))
